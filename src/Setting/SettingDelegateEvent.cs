@@ -1,0 +1,14 @@
+namespace MailBiz.Setting
+{
+    public delegate void DelegateBack();
+
+    /// <summary>
+    /// Reports the new tunneling setting chosen in settings.
+    /// </summary>
+    public delegate void DelegateUseTunnering(bool useTunnering);
+
+    /// <summary>
+    /// Asks the host to sign the user out.
+    /// </summary>
+    public delegate void DelegateLogout();
+}
