@@ -20,6 +20,7 @@ namespace MailBiz.Setting
         /// </summary>
         private DelegateLogout _delegateLogout;
         private DelegateUseTunnering _delegateUseTunnering;
+        private DelegateDeletedServers _delegateDeletedServers;
         
 
         public Setting()
@@ -104,6 +105,11 @@ namespace MailBiz.Setting
             _delegateLogout = logout;
         }
 
+        public void SetDelegateDeletedServers(DelegateDeletedServers delegateDeletedServers)
+        {
+            _delegateDeletedServers = delegateDeletedServers;
+        }
+
         /// <summary>
         /// A new page is built on each visit, so it gets the delegate that is current at that
         /// moment.
@@ -124,6 +130,7 @@ namespace MailBiz.Setting
         private void LoginServerListInformation()
         {
             LoginServerListSetting loginServerListSetting = new LoginServerListSetting();
+            loginServerListSetting.SetDelegateDeletedServers(_delegateDeletedServers);
             NavigationService.Navigate(loginServerListSetting);
         }
     }

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using MailBiz.Manager.Util;
+
 namespace MailBiz.Setting
 {
     public delegate void DelegateBack();
@@ -11,4 +14,9 @@ namespace MailBiz.Setting
     /// Asks the host to sign the user out.
     /// </summary>
     public delegate void DelegateLogout();
+
+    /// <summary>
+    /// Reports the sign-in servers deleted in settings.
+    /// </summary>
+    public delegate void DelegateDeletedServers(List<LoginServerInforamtion> servers);
 }

@@ -11,10 +11,19 @@ using MailBiz.Manager.Request;
 
 namespace MailBiz.Manager.NetworkChecker
 {
-    delegate bool DelegateCheckMailPodServer(bool isTunneringAvailable, bool isNetworkAvailable);
-    delegate bool DelegateCheckNetworkAvailable(bool isAvailable);
-    delegate bool DelegateStopTunnering();
-    delegate void DelegateFailedInternetAvailable();
+    /// <summary>
+    /// Reports whether the network is reachable.
+    /// </summary>
+    public delegate void DelegateCheckNetworkAvailable(bool isNetworkAvailable);
+
+    public delegate bool DelegateStopTunnering();
+
+    /// <summary>
+    /// Returns the result of a mail server check, given tunneling state and network availability.
+    /// </summary>
+    public delegate bool DelegateCheckMailPodServer(bool onTunneling, bool isNetworkAvailable);
+
+    public delegate void DelegateFailedInternetAvailable();
 
     class NetworkChecker
     {

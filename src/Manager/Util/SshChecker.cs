@@ -4,7 +4,6 @@ using System.Text;
 using System.Runtime;
 using System.Runtime.InteropServices;
 using static System.Net.Mime.MediaTypeNames;
-using MailBiz.Manager.Configs;
 using System.Security.Policy;
 using System.Windows.Forms;
 using System.Security.AccessControl;
