@@ -85,40 +85,50 @@ namespace MailBiz
 
         private void ExitTunneling()
         {
-            // The teardown steps run in order. Each runs only if the previous one returned 0, and
-            // the first failure is logged with its code.
             if (_isMultiProcess == false)
             {
-                var sc = SshChecker.GetInstance();
-                int nRet = sc.RemoveAllForwardInformation();
+                StopTunneling();
+            }
+        }
+
+        /// <summary>
+        /// The one tunnel teardown, shared with MainWindow. The steps run in order. Each runs only
+        /// if the previous one returned 0, and the first failure is logged with its code, which is
+        /// returned (0 when all succeeded).
+        /// </summary>
+        internal static int StopTunneling()
+        {
+            var sc = SshChecker.GetInstance();
+            int nRet = sc.RemoveAllForwardInformation();
+
+            if (nRet == 0)
+            {
+                nRet = sc.StopTunnering();
 
                 if (nRet == 0)
                 {
-                    nRet = sc.StopTunnering();
+                    nRet = sc.UnregisterServer();
 
                     if (nRet == 0)
                     {
-                        nRet = sc.UnregisterServer();
-
-                        if (nRet == 0)
-                        {
-                            UtilManager.WriteLog("App :: ExitTunneling :: UnregisterServer ::  Success");
-                        }
-                        else
-                        {
-                            UtilManager.WriteLog("App :: ExitTunneling :: UnregisterServer :: Failed :: " + nRet.ToString());
-                        }
+                        UtilManager.WriteLog("App :: StopTunneling :: UnregisterServer ::  Success");
                     }
                     else
                     {
-                        UtilManager.WriteLog("App :: ExitTunneling :: StopTunnering :: Failed :: " + nRet.ToString());
+                        UtilManager.WriteLog("App :: StopTunneling :: UnregisterServer :: Failed :: " + nRet.ToString());
                     }
                 }
                 else
                 {
-                    UtilManager.WriteLog("App :: ExitTunneling :: RemoveAllForwardInformation :: Failed :: " + nRet.ToString());
+                    UtilManager.WriteLog("App :: StopTunneling :: StopTunnering :: Failed :: " + nRet.ToString());
                 }
             }
+            else
+            {
+                UtilManager.WriteLog("App :: StopTunneling :: RemoveAllForwardInformation :: Failed :: " + nRet.ToString());
+            }
+
+            return nRet;
         }
 
         protected override void OnExit(ExitEventArgs e)
