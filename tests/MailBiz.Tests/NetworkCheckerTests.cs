@@ -37,6 +37,24 @@ namespace MailBiz.Tests
         }
 
         [Fact]
+        public void ConnectionTestGivesUpOnAServerThatNeverGreets()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+
+            bool result = true;
+            Thread check = new Thread(() => result = NetworkChecker.GetInstance().ConnectionTest("127.0.0.1", port, false));
+            check.Start();
+            using (TcpClient silent = listener.AcceptTcpClient())
+            {
+                Assert.True(check.Join(10000));
+            }
+            listener.Stop();
+            Assert.False(result);
+        }
+
+        [Fact]
         public void ConnectionTestIsFalseWhereNothingListens()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

@@ -51,6 +51,7 @@ namespace MailBiz.Manager.NetworkChecker
         }
 
         private string _currentNetworkKey = "";
+        private readonly object _networkKeyLock = new object();
 
         private NetworkChecker()
         {
@@ -216,7 +217,7 @@ namespace MailBiz.Manager.NetworkChecker
         public bool ChangeNetwork(bool isPowerModeChanged)
         {
             bool checkResult = false;
-            lock (_currentNetworkKey)
+            lock (_networkKeyLock)
             {
                 bool checkNetworkStatus = false;
 
@@ -402,17 +403,20 @@ namespace MailBiz.Manager.NetworkChecker
             {
                 UtilManager.WriteLog("NetworkChecker :: ConnectionTest :: start");
                 client = new TcpClient();
+                // 인사말(220)을 기다리는 시간
+                client.ReceiveTimeout = 3000;
                 Thread callback = new Thread(() =>
                 {
                     Thread.Sleep(1000);
-                    if (client != null && !client.Connected)
+                    TcpClient timerClient = client;
+                    if (timerClient != null && !timerClient.Connected)
                     {
                         UtilManager.WriteLog("NetworkChecker :: ConnectionTest :: Close");
-                        client.Close();
-                    }else if(isSmtps && client != null && client.Connected)
+                        timerClient.Close();
+                    }else if(isSmtps && timerClient != null && timerClient.Connected)
                     {
                         isSuccess = true;
-                        client.Close();
+                        timerClient.Close();
                     }
                 });
                 callback.Start();

@@ -228,25 +228,29 @@ namespace MailBiz.Manager.Request
                 try
                 {
                     response = Request(url, values);
+                    if (response != null)
+                    {
+                        JObject obj = JObject.Parse(response);
+                        int returnCode = (int)obj["code"];
+                    }
                 }
                 catch (WebException e)
                 {
                     UtilManager.WriteLog("RequestManager :: Logout :: WebException :: " + e.Message);
                 }
-                if (response != null)
+                catch (Exception e)
                 {
-                    JObject obj = JObject.Parse(response);
-                    int returnCode = (int)obj["code"];
+                    UtilManager.WriteLog("RequestManager :: Logout :: Exception :: " + e.Message);
                 }
             }
 
         }
 
         /// <summary>
-        /// Code 2 means the session expired. The method logs in again once and resends. That resend
-        /// can loop again if the server keeps answering 2 after each good login.
+        /// Code 2 means the session expired. The method logs in again once and resends; the resend
+        /// does not log in again. A failed re-login or a broken reply gives false.
         /// </summary>
-        public bool SendLog(UserInformation user, string processPath, string remoteAddress, string forwardAddress)
+        public bool SendLog(UserInformation user, string processPath, string remoteAddress, string forwardAddress, bool retryLogin = true)
         {
             bool sendLogSuccess = false;
             if (user != null)
@@ -268,6 +272,32 @@ namespace MailBiz.Manager.Request
                     String url = "https://" + user.GetServerUrl() + ":" + user.GetPort() + "/agent/send_log";
 
                     response = Request(url, values);
+                    if (response != null)
+                    {
+                        JObject obj = JObject.Parse(response);
+                        int returnCode = (int)obj["code"];
+                        if (returnCode == 0)
+                        {
+                            UtilManager.WriteLog("RequestManager :: SendLog :: Success ");
+                            sendLogSuccess = true;
+                        }
+                        else if (returnCode == 2 && retryLogin)
+                        {
+                            UtilManager.WriteLog("RequestManager :: SendLog :: sessionTimeout :: Retry Login ");
+                            response = RetryLogin(user);
+                            obj = JObject.Parse(response);
+                            returnCode = (int)obj["code"];
+                            if (returnCode == 0)
+                            {
+                                UtilManager.WriteLog("RequestManager :: SendLog :: sessionTimeout :: Retry Login Success");
+                                sendLogSuccess = SendLog(user, processPath, remoteAddress, forwardAddress, false);
+                            }
+                        }
+                        else
+                        {
+                            UtilManager.WriteLog("RequestManager :: SendLog :: Failed :: " + response);
+                        }
+                    }
                 }
                 catch (WebException e)
                 {
@@ -276,32 +306,6 @@ namespace MailBiz.Manager.Request
                 catch (Exception e)
                 {
                     UtilManager.WriteLog("RequestManager :: SendLog :: Exception :: " + e.Message);
-                }
-                if (response != null)
-                {
-                    JObject obj = JObject.Parse(response);
-                    int returnCode = (int)obj["code"];
-                    if (returnCode == 0)
-                    {
-                        UtilManager.WriteLog("RequestManager :: SendLog :: Success ");
-                        sendLogSuccess = true;
-                    }
-                    else if (returnCode == 2)
-                    {
-                        UtilManager.WriteLog("RequestManager :: SendLog :: sessionTimeout :: Retry Login ");
-                        response = RetryLogin(user);
-                        obj = JObject.Parse(response);
-                        returnCode = (int)obj["code"];
-                        if (returnCode == 0)
-                        {
-                            UtilManager.WriteLog("RequestManager :: SendLog :: sessionTimeout :: Retry Login Success");
-                            sendLogSuccess = SendLog(user, processPath, remoteAddress, forwardAddress);
-                        }
-                    }
-                    else
-                    {
-                        UtilManager.WriteLog("RequestManager :: SendLog :: Failed :: " + response);
-                    }
                 }
             }
             return sendLogSuccess;
@@ -349,9 +353,8 @@ namespace MailBiz.Manager.Request
                 client.DownloadProgressChanged -= Client_DownloadProgressChanged;
                 client.DownloadFileCompleted -= Client_DownloadFileCompleted;
 
-                // A download that fails without being cancelled reports neither complete nor
-                // cancel, and the partial file is left in place.
-                if (e.Cancelled == false)
+                // A download that fails is handled like a cancelled one.
+                if (e.Cancelled == false && e.Error == null)
                 {
                     if (_downloadFileName != null)
                     {
@@ -365,8 +368,8 @@ namespace MailBiz.Manager.Request
                 else
                 {
                     UtilManager.WriteLog("RequestManager :: Client_DownloadFileCompleted :: Cancel");
-                    // A cancelled download deletes its partial file before the cancel delegate
-                    // runs.
+                    // A cancelled or failed download deletes its partial file before the cancel
+                    // delegate runs.
                     if (File.Exists(_downloadFileName))
                     {
                         File.Delete(_downloadFileName);
