@@ -76,10 +76,17 @@ namespace MailBiz
         }
 
         /// <summary>
-        /// This can run again from OnExit, so the teardown may be attempted twice.
+        /// This can run again from OnExit, so the teardown may be attempted twice. An unobserved
+        /// task exception or a Windows Forms thread exception doesn't end the program, so the
+        /// tunnel stays up for those.
         /// </summary>
         private void ExceptionCallback(object sender, EventArgs e)
         {
+            if (e is System.Threading.Tasks.UnobservedTaskExceptionEventArgs || e is System.Threading.ThreadExceptionEventArgs)
+            {
+                return;
+            }
+
             ExitTunneling();
         }
 

@@ -144,7 +144,7 @@ namespace MailBiz
             localManager.SetIsLogin(true);
 
             MailpodInformation mailpod = localManager.GetMailpod();
-            NetworkChecker.GetInstance().CheckerStart(mailpod.GetServer(), mailpod.GetPort());
+            NetworkChecker.GetInstance().CheckerStart(mailpod.GetServer(), (ushort)mailpod.GetPort());
 
             // 로그아웃으로 IsRun 이 꺼지면 스스로 끝남
             Thread thread = new Thread(() =>

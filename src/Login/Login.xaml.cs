@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -351,8 +352,6 @@ namespace MailBiz.Login
             {
                 isHiddenLoading = true;
             }
-
-            _useRetrying = false;
         }
 
         private void ThreadRequestLogin(string userId, string password)
@@ -360,6 +359,7 @@ namespace MailBiz.Login
             RequestManager requestManager = RequestManager.GetInstance();
             WebClient client = requestManager.MakeWebClient();
             _delegateShowLoading?.Invoke(client, Properties.Resources.RESOURCE_CANCEL_LOGIN_MESSAGE);
+            _useRetrying = true;
 
             Thread thread = new Thread(() =>
             {
@@ -434,6 +434,8 @@ namespace MailBiz.Login
                         _delegateHiddenLoading?.Invoke();
                     }
                 }
+
+                _useRetrying = false;
             });
             thread.Start();
         }
@@ -537,8 +539,8 @@ namespace MailBiz.Login
                                     else
                                     {
                                         MailServerInformation serverInformation = new MailServerInformation
-                                                ((string)item["type"], (string)item["server"], (Int16)ports["smtp"]
-                                                    , (Int16)ports["smtps"], (Int16)ports["starttls"]);
+                                                ((string)item["type"], (string)item["server"], (Int16)(UInt16)ports["smtp"]
+                                                    , (Int16)(UInt16)ports["smtps"], (Int16)(UInt16)ports["starttls"]);
 
                                         mailServerList.Add(serverInformation);
                                     }
@@ -595,6 +597,10 @@ namespace MailBiz.Login
             catch(AesException aesException)
             {
                 errorMessage = aesException.Message;
+            }
+            catch (Exception exception) when (exception is Newtonsoft.Json.JsonException || exception is ArgumentException)
+            {
+                errorMessage = Properties.Resources.RESOURCE_LOGIN_CONNECT_FAILED_MESSAGE;
             }
 
             UtilManager.WriteLog("Login :: RequestLogin :: End :: Message  :: " + errorMessage);
@@ -736,6 +742,7 @@ namespace MailBiz.Login
             _retryLogin = retryLogin;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void RetryLogin()
         {
             if(_useRetrying == false)
@@ -746,7 +753,6 @@ namespace MailBiz.Login
 
                 if(isLogin == false)
                 {
-                    _useRetrying = true;
                     SetRetryLogin(true);
 
                     Application.Current.Dispatcher.Invoke(delegate {

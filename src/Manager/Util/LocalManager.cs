@@ -437,7 +437,8 @@ namespace MailBiz.Manager.Util
         public MailpodInformation(string server, string port)
         {
             _server = server;
-            _port = short.Parse(port);
+            // 32767 보다 큰 포트는 Int16 으로 감싸서 보관한다 (SshChecker 가 받는 형태)
+            _port = (short)ushort.Parse(port);
         }
 
         public string GetServer()

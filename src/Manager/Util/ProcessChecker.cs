@@ -43,10 +43,12 @@ namespace MailBiz.Manager.Util
 
                     try
                     {
-                        Process process = new Process();
-                        process.StartInfo.FileName = agentPath;
-                        process.StartInfo.CreateNoWindow = true;
-                        process.Start();
+                        using (Process process = new Process())
+                        {
+                            process.StartInfo.FileName = agentPath;
+                            process.StartInfo.CreateNoWindow = true;
+                            process.Start();
+                        }
                     }
                     catch (Exception e)
                     {

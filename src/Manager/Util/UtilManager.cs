@@ -369,6 +369,7 @@ namespace MailBiz.Manager.Util
                 {
                     reg = parent.CreateSubKey(processKey);
                 }
+                parent.Close();
             }
             catch(Exception e)
             {
@@ -388,6 +389,7 @@ namespace MailBiz.Manager.Util
                 {
                     result = o.ToString();
                 }
+                reg.Close();
             }
             catch (Exception e)
             {
