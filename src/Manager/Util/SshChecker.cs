@@ -59,8 +59,8 @@ namespace MailBiz.Manager.Util
         #region session data
         private SshChecker.SshServiceStatus _serviceStatus; // current service status value that manager has recently requested
 
-        private delegate void DelegateCallbackLog(ref dordavel_ssh_log_info staus_info, ref int cotext);
-        private delegate void DelegateCallbackStatus(ref dordavel_ssh_status_info staus_info, ref int cotext);
+        private delegate void DelegateCallbackLog(ref dordavel_ssh_log_info log_info, ref int context);
+        private delegate void DelegateCallbackStatus(ref dordavel_ssh_status_info status_info, ref int context);
 
         /// <summary>
         /// These delegate fields keep the callbacks passed to native code reachable. The marshaller
@@ -231,7 +231,7 @@ namespace MailBiz.Manager.Util
         /// only when the process name and both addresses could be read. The send-log delegate is
         /// static because it may be set before the singleton exists.
         /// </summary>
-        public static void CallbackSShServiceLog(ref dordavel_ssh_log_info log_info, ref int cotext)
+        public static void CallbackSShServiceLog(ref dordavel_ssh_log_info log_info, ref int context)
 		{
             string processPath = log_info.process_name;
             string forwardAddress = GetAddressFromStruct(log_info.forward_address);
@@ -261,7 +261,7 @@ namespace MailBiz.Manager.Util
         /// service status. Logout and retry handlers run on new threads, so application code never
         /// blocks or re-enters the native callback.
         /// </summary>
-        public static void CallbackSShServiceStatus(ref dordavel_ssh_status_info status_info, ref int cotext)
+        public static void CallbackSShServiceStatus(ref dordavel_ssh_status_info status_info, ref int context)
 		{
 
             SshChecker sshChecker = GetInstance();
@@ -564,19 +564,19 @@ namespace MailBiz.Manager.Util
 
             StringBuilder stringBuilder = new StringBuilder("" ,(int)size);
 
-            UInt32 continuesBulding = dordavel_ssh_convert_sock_addr_to_string(stringBuilder, ref size, ref addr);
+            UInt32 result = dordavel_ssh_convert_sock_addr_to_string(stringBuilder, ref size, ref addr);
 
             // 122 is the Win32 ERROR_INSUFFICIENT_BUFFER code. Only that result leads to the sized
             // retry.
-            if ( continuesBulding == 122 )// get bytes required
+            if ( result == 122 )// get bytes required
 			{
                 stringBuilder = new StringBuilder("", (int)size);
 
-                continuesBulding = dordavel_ssh_convert_sock_addr_to_string(stringBuilder, ref size, ref addr);
+                result = dordavel_ssh_convert_sock_addr_to_string(stringBuilder, ref size, ref addr);
 
                 // Only a second result of 0 is treated as success. Otherwise addressString stays
                 // null.
-                if (continuesBulding == 0)
+                if (result == 0)
 				{
                     addressString = stringBuilder.ToString();
                 }
@@ -957,13 +957,13 @@ namespace MailBiz.Manager.Util
             proxyInfo.protocol = __dordavel_network_internet_protocol_tcp;
             proxyInfo.proxy_target.type = __dordavel_network_sock_addr_range;
 
-            byte[] startBytesIPV4 = StructToByte(startIPV6);
+            byte[] startBytesIPV6 = StructToByte(startIPV6);
             proxyInfo.proxy_target.address.range.from.bytes = new byte[128];
-            Array.Copy(startBytesIPV4, proxyInfo.proxy_target.address.range.from.bytes, startBytesIPV4.Length);
+            Array.Copy(startBytesIPV6, proxyInfo.proxy_target.address.range.from.bytes, startBytesIPV6.Length);
 
-            byte[] endBytesIPV4 = StructToByte(endIPV6);
+            byte[] endBytesIPV6 = StructToByte(endIPV6);
             proxyInfo.proxy_target.address.range.to.bytes = new byte[128];
-            Array.Copy(endBytesIPV4, proxyInfo.proxy_target.address.range.to.bytes, endBytesIPV4.Length);
+            Array.Copy(endBytesIPV6, proxyInfo.proxy_target.address.range.to.bytes, endBytesIPV6.Length);
 
             byte[] forwardBytesIPV4 = StructToByte(forwarderIPV4);
             proxyInfo.proxy_addr.bytes = new byte[128];
