@@ -49,8 +49,8 @@ namespace MailBiz.Manager.Database
 
                 if (File.Exists(databasePath))
                 {
-                    StreamWriter vs = File.AppendText(databasePath);
-                    vs.Close();
+                    StreamWriter writer = File.AppendText(databasePath);
+                    writer.Close();
                 }
                 else
                 {
@@ -292,7 +292,7 @@ namespace MailBiz.Manager.Database
                     new SQLiteParameter("@userId", userId ?? ""),
                     new SQLiteParameter("@password", password ?? ""),
                     new SQLiteParameter("@serverUrl", user.GetServerUrl() ?? ""),
-                    new SQLiteParameter("@port", Convert.ToString(user.GetPort()) ?? ""));
+                    new SQLiteParameter("@port", user.GetPort() ?? ""));
 
                 connection.Close();
             }
@@ -316,14 +316,12 @@ namespace MailBiz.Manager.Database
                 {
                     string userId = reader.GetString(0);
                     string password = reader.GetString(1);
-                    string logUrl = reader.GetString(2);
+                    string serverUrl = reader.GetString(2);
                     string port = reader.GetString(3);
 
-                    string key = (string)userId.Clone();
+                    password = UtilManager.AESDecrypt256(password, userId);
 
-                    password = UtilManager.AESDecrypt256(password, key);
-
-                    user = new UserInformation(userId, password, logUrl, port);
+                    user = new UserInformation(userId, password, serverUrl, port);
                 }
 
                 reader.Close();
@@ -352,14 +350,12 @@ namespace MailBiz.Manager.Database
                 {
                     string userId = reader.GetString(0);
                     string password = reader.GetString(1);
-                    string logUrl = reader.GetString(2);
+                    string serverUrl = reader.GetString(2);
                     string port = reader.GetString(3);
 
-                    string key = (string)userId.Clone();
+                    password = UtilManager.AESDecrypt256(password, userId);
 
-                    password = UtilManager.AESDecrypt256(password, key);
-
-                    UserInformation user = new UserInformation(userId, password, logUrl, port);
+                    UserInformation user = new UserInformation(userId, password, serverUrl, port);
 
                     list.Add(user);
 
@@ -393,7 +389,7 @@ namespace MailBiz.Manager.Database
             return GetBooleanTableField("UseTunneringInformation", "is_use_tunnering");
         }
 
-        public void SetBooleanTableField(string table, string field, bool isAutoLogin)
+        public void SetBooleanTableField(string table, string field, bool value)
         {
             SQLiteConnection connection = Connection(_databaseFilePath);
 
@@ -401,7 +397,7 @@ namespace MailBiz.Manager.Database
             {
                 connection.Open();
 
-                string insertSql = "INSERT INTO " + table + "(" + field + ") VALUES (" + isAutoLogin.ToString() + ")";
+                string insertSql = "INSERT INTO " + table + "(" + field + ") VALUES (" + value.ToString() + ")";
 
                 ExecuteQuery(connection, insertSql);
 
@@ -412,7 +408,7 @@ namespace MailBiz.Manager.Database
         public bool GetBooleanTableField(string table, string field)
         {
             SQLiteConnection connection = Connection(_databaseFilePath);
-            bool isAutoLogin = true;
+            bool value = true;
 
             if (connection != null)
             {
@@ -425,7 +421,7 @@ namespace MailBiz.Manager.Database
 
                 while (reader.Read())
                 {
-                    isAutoLogin = reader.GetBoolean(0);
+                    value = reader.GetBoolean(0);
                 }
 
                 reader.Close();
@@ -433,7 +429,7 @@ namespace MailBiz.Manager.Database
                 connection.Close();
             }
 
-            return isAutoLogin;
+            return value;
         }
     }
 }

@@ -49,9 +49,9 @@ namespace MailBiz.Manager.Util
         private LocalManager()
         {
             Version version = Assembly.GetExecutingAssembly().GetName().Version;
-            string verionString = version.ToString();
+            string versionString = version.ToString();
 
-            _version = verionString.Substring(0, verionString.Length - 2);
+            _version = versionString.Substring(0, versionString.Length - 2);
 
             _pcName = System.Environment.MachineName;
 
@@ -337,7 +337,7 @@ namespace MailBiz.Manager.Util
             return false;
         }
 
-        public void SetUseTunnering(bool isAutoLogin)
+        public void SetUseTunnering(bool isUseTunnering)
         {
             try
             {
@@ -345,7 +345,7 @@ namespace MailBiz.Manager.Util
 
                 if (dbManager != null)
                 {
-                    dbManager.SetUseTunnering(isAutoLogin);
+                    dbManager.SetUseTunnering(isUseTunnering);
                 }
             }
             catch (Exception e)
