@@ -42,8 +42,8 @@ namespace MailBiz
             // 실행 중인 프로그램을 강제 종료
             if (isStop)
             {
-                var lm = LocalManager.GetInstance();
-                lm.SetIsLogin(false);
+                var localManager = LocalManager.GetInstance();
+                localManager.SetIsLogin(false);
 
                 KillProcess(MailBiz.Properties.Resources.RESOURCE_APP_NAME);
                 _isMultiProcess = false;
@@ -54,8 +54,7 @@ namespace MailBiz
             else
             {
                 // 프로그램 중복 실행 방지
-                var curProcess = Process.GetCurrentProcess();
-                var currentProcess = curProcess;
+                var currentProcess = Process.GetCurrentProcess();
                 var processList = Process.GetProcesses();
                 // The count includes this process, so more than one means another copy with the
                 // same process name is running.
@@ -105,16 +104,16 @@ namespace MailBiz
         /// </summary>
         internal static int StopTunneling()
         {
-            var sc = SshChecker.GetInstance();
-            int nRet = sc.RemoveAllForwardInformation();
+            var sshChecker = SshChecker.GetInstance();
+            int nRet = sshChecker.RemoveAllForwardInformation();
 
             if (nRet == 0)
             {
-                nRet = sc.StopTunnering();
+                nRet = sshChecker.StopTunnering();
 
                 if (nRet == 0)
                 {
-                    nRet = sc.UnregisterServer();
+                    nRet = sshChecker.UnregisterServer();
 
                     if (nRet == 0)
                     {

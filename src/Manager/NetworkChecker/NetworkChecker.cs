@@ -97,14 +97,13 @@ namespace MailBiz.Manager.NetworkChecker
                 System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged += NetworkChange_NetworkAvailabilityChanged;
             }
 
-            Thread a = new Thread(() =>
+            Thread thread = new Thread(() =>
             {
                 ChangeNetwork(false);
             });
-            a.Start();
-            bool ret = true;
+            thread.Start();
 
-            return ret;
+            return true;
         }
 
         public void RunNetworkCheck()
@@ -193,8 +192,8 @@ namespace MailBiz.Manager.NetworkChecker
         
         public bool CheckNetworkInformationChanged()
         {
-            NetworkInterface[] networkIntefaces = NetworkInterface.GetAllNetworkInterfaces();
-            string networkKey = MakeNetworkKey(networkIntefaces);
+            NetworkInterface[] networkInterfaces = NetworkInterface.GetAllNetworkInterfaces();
+            string networkKey = MakeNetworkKey(networkInterfaces);
             return (networkKey.CompareTo(_currentNetworkKey) != 0);
         }
 
@@ -294,7 +293,7 @@ namespace MailBiz.Manager.NetworkChecker
         /// <param name="watingSeconds">기다릴 시간 (초)</param>
         private void WaitingNetworkDisconnect(int watingSeconds)
         {
-            Thread a = new Thread(() =>
+            Thread thread = new Thread(() =>
             {
                 UtilManager.WriteLog("NetworkChecker :: WaitingNetworkDisconnect :: Start");
                 LocalManager localManager = LocalManager.GetInstance();
@@ -316,7 +315,7 @@ namespace MailBiz.Manager.NetworkChecker
                     UtilManager.WriteLog("NetworkChecker :: WaitingNetworkDisconnect :: End ");
                 }
             });
-            a.Start();
+            thread.Start();
         }
 
         /// <summary>
@@ -405,7 +404,7 @@ namespace MailBiz.Manager.NetworkChecker
                 client = new TcpClient();
                 // 인사말(220)을 기다리는 시간
                 client.ReceiveTimeout = 3000;
-                Thread callback = new Thread(() =>
+                Thread timer = new Thread(() =>
                 {
                     Thread.Sleep(1000);
                     TcpClient timerClient = client;
@@ -419,7 +418,7 @@ namespace MailBiz.Manager.NetworkChecker
                         timerClient.Close();
                     }
                 });
-                callback.Start();
+                timer.Start();
 
                 client.Connect(ip, port);
                 NetworkStream networkStream = client.GetStream();
