@@ -43,10 +43,9 @@ namespace MailBiz.JS
     public partial class JSMessageBox : Window
     {
         /// <summary>
-        /// The caption shown on every box is the running application's assembly name, not an empty
-        /// string.
+        /// The caption shown on every box is the running application's assembly name.
         /// </summary>
-        static readonly string __emptyString = Application.ResourceAssembly.GetName().Name;
+        static readonly string __captionString = Application.ResourceAssembly.GetName().Name;
 
         /// <summary>
         /// Button labels are static, so a Set...String call changes the labels of every box created
@@ -84,7 +83,7 @@ namespace MailBiz.JS
             InitializeComponent();
 
             InsertTextblockMessage(this.messageTextBlock, message);
-            this.messageTitle.Content = __emptyString;
+            this.messageTitle.Content = __captionString;
 
             this.okButton.Cursor = Cursors.Hand;
             this.cancelButton.Cursor = Cursors.Hand;
@@ -125,10 +124,7 @@ namespace MailBiz.JS
             {
                 if (match.Success)
                 {
-                    string _url = match.Value;
-                    int _index = match.Index;
-
-                    FindUrlString startLink = new FindUrlString(_url, _index);
+                    FindUrlString startLink = new FindUrlString(match.Value, match.Index);
                     urlIndex.Add(startLink);
                 }
             }
@@ -222,7 +218,7 @@ namespace MailBiz.JS
                              MessageBoxButton button,
                              MessageBoxImage image = MessageBoxImage.Warning)
         {
-            return Show(__emptyString, message, button, image);
+            return Show(__captionString, message, button, image);
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace MailBiz.Login
             nameTextBox.GotFocus += InputBox_GotFocus;
             addressTextBox.GotFocus += InputBox_GotFocus;
 
-            background.MouseDown += InsertUserPopupGrid_MouseDown;
+            background.MouseDown += InsertServerPopupGrid_MouseDown;
         }
 
         private void NameTextBox_TextChanged(object sender, TextChangedEventArgs e)
@@ -123,7 +123,7 @@ namespace MailBiz.Login
         /// <summary>
         /// A click on the dimmed backdrop acts like Cancel and clears both boxes.
         /// </summary>
-        private void InsertUserPopupGrid_MouseDown(object sender, MouseButtonEventArgs e)
+        private void InsertServerPopupGrid_MouseDown(object sender, MouseButtonEventArgs e)
         {
             HiddenControl();
         }

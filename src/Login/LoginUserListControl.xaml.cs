@@ -111,7 +111,7 @@ namespace MailBiz.Login
         #region 버튼들
 
         /// <summary>
-        //      사용자 로그인 리스트 취소 버튼
+        ///     사용자 로그인 리스트 취소 버튼
         /// </summary>
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {

@@ -39,12 +39,7 @@ namespace MailBiz.Setting
             settingListView.ItemsSource = items;
             settingListView.Cursor = Cursors.Hand;
 
-            // The inner block always runs, so the second logo is the one shown.
-            string logoImageString = "mailbiz_logo_setting.png";
-            {
-                logoImageString = "mailbiz2_logo_setting.png";
-            }
-            logoImage.Source = Manager.Util.UtilManager.GetBitmapImage(logoImageString, "/Images/");
+            logoImage.Source = Manager.Util.UtilManager.GetBitmapImage("mailbiz2_logo_setting.png", "/Images/");
             userImage.Source = Manager.Util.UtilManager.GetBitmapImage("img_user.png", "/Images/");
             FontFamily = localManager.GetFont();
 
@@ -123,8 +118,8 @@ namespace MailBiz.Setting
 
         private void MailServerInformation()
         {
-            MailServerListSetting mailServerInformation = new MailServerListSetting();
-            NavigationService.Navigate(mailServerInformation);
+            MailServerListSetting mailServerListSetting = new MailServerListSetting();
+            NavigationService.Navigate(mailServerListSetting);
         }
 
         private void LoginServerListInformation()
