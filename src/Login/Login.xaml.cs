@@ -43,9 +43,7 @@ namespace MailBiz.Login
         public Login()
         {
             InitializeComponent();
-            string logoFile = "mailbiz_logo.png";
-            logoFile = "mailbiz2_logo.png";
-            logoImage.Source = UtilManager.GetBitmapImage(logoFile, "/Images/");
+            logoImage.Source = UtilManager.GetBitmapImage("mailbiz2_logo.png", "/Images/");
 
             loginUserListButton.Cursor = Cursors.Hand;
             loginServerListButton.Cursor = Cursors.Hand;

@@ -41,12 +41,7 @@ namespace MailBiz.Setting
             okButton.Click += OkButton_Click;
             okButton.Cursor = Cursors.Hand;
 
-            // The inner block always runs, so the second logo is the one shown.
-            string logoImageString = "mailbiz_logo_setting.png";
-            {
-                logoImageString = "mailbiz2_logo_setting.png";
-            }
-            logoImage.Source = Manager.Util.UtilManager.GetBitmapImage(logoImageString, "/Images/");
+            logoImage.Source = Manager.Util.UtilManager.GetBitmapImage("mailbiz2_logo_setting.png", "/Images/");
 
             FontFamily = localManager.GetFont();
         }

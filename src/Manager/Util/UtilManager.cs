@@ -20,8 +20,7 @@ namespace MailBiz.Manager.Util
     {
         [DllImport("kernel32", CharSet = CharSet.Auto)]
         private static extern int FormatMessage(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, out string lpBuffer, int dwSize, IntPtr lpArguments);
-        public static string
- AESEncrypt256(string Input, string key)
+        public static string AESEncrypt256(string Input, string key)
         {
             string Output = null;
 
@@ -70,8 +69,7 @@ namespace MailBiz.Manager.Util
             return Output;
         }
 
-        public static string
-    AESDecrypt256(string Input, string key)
+        public static string AESDecrypt256(string Input, string key)
         {
             string Output = null;
             try
@@ -295,7 +293,7 @@ namespace MailBiz.Manager.Util
                 object value = reg.GetValue(valueKey);
                 if (value != null)
                 {
-                    ret = (value.ToString().CompareTo("YES") == 0) ? true : false;
+                    ret = value.ToString().CompareTo("YES") == 0;
                 }
             }
             catch (Exception e)
@@ -523,9 +521,7 @@ namespace MailBiz.Manager.Util
 
         public static string getAppName()
         {
-            string name = "M@ILBiZ";
-            name = "M@ILBiZ 2";
-            return name;
+            return "M@ILBiZ 2";
         }
     }
 }
