@@ -35,9 +35,9 @@ namespace MailBiz.Manager.Util
             // MailBizChecker와 MailBiz 공통
             if (!isProcessAlive & isLogin)
             {
-                string agentPath = UtilManager.GetStringRegistry(processKey, isAgent ? REGISTRY_AGENT_EXECUTE_PATH : REGISTRY_CHECKER_EXECUTE_PATH);
+                string executePath = UtilManager.GetStringRegistry(processKey, isAgent ? REGISTRY_AGENT_EXECUTE_PATH : REGISTRY_CHECKER_EXECUTE_PATH);
 
-                if (agentPath != null && File.Exists(agentPath))
+                if (executePath != null && File.Exists(executePath))
                 {
                     UtilManager.WriteLog("MailBizAgentChecker :: RunProcess :: Execute :: start ");
 
@@ -45,7 +45,7 @@ namespace MailBiz.Manager.Util
                     {
                         using (Process process = new Process())
                         {
-                            process.StartInfo.FileName = agentPath;
+                            process.StartInfo.FileName = executePath;
                             process.StartInfo.CreateNoWindow = true;
                             process.Start();
                         }

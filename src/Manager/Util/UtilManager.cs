@@ -473,12 +473,12 @@ namespace MailBiz.Manager.Util
             foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
             {
                 IPInterfaceProperties adapterProps = adapter.GetIPProperties();
-                foreach (GatewayIPAddressInformation dnsAddress in adapterProps.GatewayAddresses)
+                foreach (GatewayIPAddressInformation gatewayAddress in adapterProps.GatewayAddresses)
                 {
-                    if (dnsAddress.Address.ToString().CompareTo("0.0.0.0") != 0)
+                    if (gatewayAddress.Address.ToString().CompareTo("0.0.0.0") != 0)
                     {
-                        WriteLog("UtilManager :: FindGetGatewayAddress :: " + dnsAddress.Address.ToString());
-                        return dnsAddress.Address;
+                        WriteLog("UtilManager :: FindGetGatewayAddress :: " + gatewayAddress.Address.ToString());
+                        return gatewayAddress.Address;
                     }
                 }
             }
